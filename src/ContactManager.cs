@@ -96,8 +96,8 @@ namespace EasyShare
         }
 
         /// <summary>
-        /// Replaces all contacts with the rows of the given table (as edited in ManageContactsForm);
-        /// deleted rows are left out.
+        /// Replaces all contacts with the rows (Name, Alias) of the given table, as edited in
+        /// ManageContactsForm. A name that was saved before keeps its share count.
         /// </summary>
         public bool SaveContacts(DataTable editedContacts)
         {
@@ -105,15 +105,13 @@ namespace EasyShare
             {
                 lock (s_storeLock)
                 {
-                    DataTable contacts = ReadContacts();
-                    contacts.Clear();
+                    DataTable savedContacts = ReadContacts();
+                    DataTable contacts = savedContacts.Clone();
                     foreach (DataRow editedContact in editedContacts.Rows)
                     {
-                        if (editedContact.RowState != DataRowState.Deleted)
-                        {
-                            contacts.Rows.Add(editedContact["Name"], editedContact["Alias"],
-                                editedContact["ShareCount"]);
-                        }
+                        DataRow savedContact = savedContacts.Rows.Find(editedContact["Name"]);
+                        contacts.Rows.Add(editedContact["Name"], editedContact["Alias"],
+                            savedContact == null ? 0 : savedContact["ShareCount"]);
                     }
                     WriteContacts(contacts);
                 }

@@ -170,7 +170,8 @@ namespace EasyShare
 
             // Rows.Count includes the placeholder new row when users can add rows, so this branch
             // also runs on the first load. Clear discards any Select and permission edits, and
-            // each Rows.Add raises RowsAdded, which checks Read.
+            // each Rows.Add raises RowsAdded, which checks Read. The selected share's users are
+            // then marked again, as its shares may have loaded before the contacts.
             if(ContactsDataGrid.Rows.Count > 0)
             {
                 ContactsDataGrid.Rows.Clear();
@@ -182,6 +183,10 @@ namespace EasyShare
                         contactsTable.Rows[contactIndex]["Name"];
                     ContactsDataGrid.Rows[rowIndex].Cells["AliasColumn"].Value =
                         contactsTable.Rows[contactIndex]["Alias"];
+                }
+                if(m_userAssociationTable.ContainsKey(ShareNamesCombobox.Text))
+                {
+                    MarkAssociatedUsers(m_userAssociationTable[ShareNamesCombobox.Text]);
                 }
             }
 

@@ -11,8 +11,9 @@ namespace EasyShare
     public class ManageContactsForm : System.Windows.Forms.Form
     {
         private ContactManager m_objContactManager;
-        private DataTable m_contacts;
         private System.Windows.Forms.DataGridView ContactsDataGrid;
+        private System.Windows.Forms.DataGridViewTextBoxColumn AliasColumn;
+        private System.Windows.Forms.DataGridViewTextBoxColumn NameColumn;
         private System.Windows.Forms.Button OkButton;
         private System.Windows.Forms.Button CancelDialogButton;
 
@@ -24,25 +25,35 @@ namespace EasyShare
 
         private void ManageContactsForm_Load(object sender, EventArgs e)
         {
-            if (!m_objContactManager.GetAllContacts(ref m_contacts))
+            DataTable contacts = null;
+            if (!m_objContactManager.GetAllContacts(ref contacts))
             {
                 MessageBox.Show("Error occurred while loading the contacts from database",
                     "Easy Share", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Close();
                 return;
             }
-            ContactsDataGrid.DataSource = m_contacts;
-            ContactsDataGrid.Columns["Alias"].DisplayIndex = 0;
-            ContactsDataGrid.Columns["Name"].HeaderText = "Name (with domain)";
-            ContactsDataGrid.Columns["ShareCount"].Visible = false;
+            foreach (DataRow contact in contacts.Rows)
+            {
+                ContactsDataGrid.Rows.Add(contact["Alias"], contact["Name"]);
+            }
         }
 
         private void OkButton_Click(object sender, EventArgs e)
         {
-            // Commits the row being edited before the table is written.
+            // Commits the cell being edited before the rows are read.
             ContactsDataGrid.EndEdit();
-            this.BindingContext[m_contacts].EndCurrentEdit();
-            if (m_objContactManager.SaveContacts(m_contacts))
+            DataTable contacts = new DataTable();
+            contacts.Columns.Add("Name", typeof(string));
+            contacts.Columns.Add("Alias", typeof(string));
+            foreach (DataGridViewRow contactRow in ContactsDataGrid.Rows)
+            {
+                if (!contactRow.IsNewRow)
+                {
+                    contacts.Rows.Add(contactRow.Cells["NameColumn"].Value, contactRow.Cells["AliasColumn"].Value);
+                }
+            }
+            if (m_objContactManager.SaveContacts(contacts))
             {
                 this.DialogResult = DialogResult.OK;
             }
@@ -56,6 +67,8 @@ namespace EasyShare
         private void InitializeComponent()
         {
             this.ContactsDataGrid = new System.Windows.Forms.DataGridView();
+            this.AliasColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.NameColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.OkButton = new System.Windows.Forms.Button();
             this.CancelDialogButton = new System.Windows.Forms.Button();
             ((System.ComponentModel.ISupportInitialize)(this.ContactsDataGrid)).BeginInit();
@@ -64,10 +77,25 @@ namespace EasyShare
             // ContactsDataGrid
             // 
             this.ContactsDataGrid.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
+            this.ContactsDataGrid.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
+            this.AliasColumn,
+            this.NameColumn});
             this.ContactsDataGrid.Location = new System.Drawing.Point(12, 12);
             this.ContactsDataGrid.Name = "ContactsDataGrid";
             this.ContactsDataGrid.Size = new System.Drawing.Size(330, 200);
             this.ContactsDataGrid.TabIndex = 0;
+            // 
+            // AliasColumn
+            // 
+            this.AliasColumn.HeaderText = "Alias";
+            this.AliasColumn.Name = "AliasColumn";
+            this.AliasColumn.Width = 100;
+            // 
+            // NameColumn
+            // 
+            this.NameColumn.HeaderText = "Name (with domain)";
+            this.NameColumn.Name = "NameColumn";
+            this.NameColumn.Width = 180;
             // 
             // OkButton
             // 

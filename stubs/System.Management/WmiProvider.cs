@@ -336,6 +336,7 @@ namespace System.Management
                             new XAttribute("Description", (string)inParameters["Description"] ?? string.Empty),
                             new XAttribute("Type", Convert.ToUInt32(inParameters["Type"])),
                             DaclToXml(access == null ? null : access["DACL"])));
+                        store.Save(StorePath);
                     }
                 }
                 else if (share == null)
@@ -345,6 +346,7 @@ namespace System.Management
                 else if (methodName.Equals("Delete", StringComparison.OrdinalIgnoreCase))
                 {
                     share.Remove();
+                    store.Save(StorePath);
                 }
                 else if (methodName.Equals("GetSecurityDescriptor", StringComparison.OrdinalIgnoreCase))
                 {
@@ -356,9 +358,6 @@ namespace System.Management
                 {
                     share.Elements("DACL").Remove();
                     share.Add(DaclToXml(((ManagementBaseObject)inParameters["Descriptor"])["DACL"]));
-                }
-                if (returnValue == 0)
-                {
                     store.Save(StorePath);
                 }
             }
