@@ -288,8 +288,9 @@ namespace System.Management
                 ManagementBaseObject trustee = new ManagementBaseObject("Win32_Trustee");
                 trustee["Domain"] = (string)aceElement.Attribute("Domain");
                 trustee["Name"] = (string)aceElement.Attribute("Name");
-                trustee["SID"] = SidToBinary(sid);
-                trustee["SidLength"] = (uint)SidToBinary(sid).Length;
+                byte[] binarySid = SidToBinary(sid);
+                trustee["SID"] = binarySid;
+                trustee["SidLength"] = (uint)binarySid.Length;
                 trustee["SIDString"] = sid;
                 ManagementBaseObject ace = new ManagementBaseObject("Win32_ACE");
                 ace["AccessMask"] = (uint)aceElement.Attribute("AccessMask");
