@@ -66,10 +66,16 @@ namespace EasyShare
         }
 
         /// <summary>
-        /// Adds the contact, or gives the contact of that name the new alias.
+        /// Adds the contact, or gives the contact of that name the new alias. An empty name is no
+        /// contact.
         /// </summary>
         public bool SaveContact(string name, string alias)
         {
+            if (name.Length == 0)
+            {
+                Trace.WriteLine("Error occurred while saving the contact : it has no name");
+                return false;
+            }
             try
             {
                 lock (s_storeLock)

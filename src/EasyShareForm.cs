@@ -218,8 +218,8 @@ namespace EasyShare
                 if(!gridRow.IsNewRow)
                 {
                     bool bResult = m_objContactManager.SaveContact(
-                        gridRow.Cells["NameColumn"].Value.ToString().Trim(),
-                        gridRow.Cells["AliasColumn"].Value.ToString().Trim());
+                        Convert.ToString(gridRow.Cells["NameColumn"].Value).Trim(),
+                        Convert.ToString(gridRow.Cells["AliasColumn"].Value).Trim());
                     if(!bResult)
                     {
                         isSuccess = false;
@@ -244,7 +244,7 @@ namespace EasyShare
             {
                 if(!gridRow.IsNewRow)
                 {
-                    usersToBeChecked.Add(gridRow.Cells["NameColumn"].Value.ToString().Trim());
+                    usersToBeChecked.Add(Convert.ToString(gridRow.Cells["NameColumn"].Value).Trim());
                 }
             }
 

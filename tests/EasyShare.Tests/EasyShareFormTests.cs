@@ -3,6 +3,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -183,14 +184,17 @@ namespace EasyShare.Tests
             DataGridViewRow rootRow = TestWindow.AddUserRow(form, TestWindow.Root, false);
             DataGridViewRow noDomainRow = TestWindow.AddUserRow(form, "root", false);
             DataGridViewRow unknownRow = TestWindow.AddUserRow(form, TestWindow.Root + "nobody", false);
+            DataGridViewRow aliasOnlyRow = TestWindow.AddUserRow(form, null, false);
+            aliasOnlyRow.Cells["AliasColumn"].Value = "Al";
             ToolStripItem checkNames = TestWindow.Grid(form).ContextMenuStrip.Items["checkContactsToolStripMenuItem"];
 
-            rootRow.Selected = noDomainRow.Selected = unknownRow.Selected = true;
+            rootRow.Selected = noDomainRow.Selected = unknownRow.Selected = aliasOnlyRow.Selected = true;
             Assert.Equal(1, TestWindow.Answering(DialogResult.OK, checkNames.PerformClick));
-            Assert.Equal("Username(s) - (root," + TestWindow.Root + "nobody) are not valid",
-                string.Join(",", TestWindow.Status(form).Split(',').OrderBy(n => n.Length)));
+            Match invalidNames = Regex.Match(TestWindow.Status(form), @"^Username\(s\) - \((.*)\) are not valid$");
+            Assert.Equal(new[] { "", "root", TestWindow.Root + "nobody" },
+                invalidNames.Groups[1].Value.Split(',').OrderBy(n => n.Length));
 
-            noDomainRow.Selected = unknownRow.Selected = false;
+            noDomainRow.Selected = unknownRow.Selected = aliasOnlyRow.Selected = false;
             Assert.Equal(1, TestWindow.Answering(DialogResult.OK, checkNames.PerformClick));
             Assert.Equal("All user names are valid", TestWindow.Status(form));
             form.Close();
@@ -202,16 +206,30 @@ namespace EasyShare.Tests
             EasyShareForm form = TestWindow.Open(new EasyShareForm());
             DataGridViewRow savedRow = TestWindow.AddUserRow(form, " HOST\\ann ", false);
             savedRow.Cells["AliasColumn"].Value = "Ann";
-            TestWindow.AddUserRow(form, "HOST\\bob", false).Cells["AliasColumn"].Value = "Bob";
+            DataGridViewRow bobRow = TestWindow.AddUserRow(form, "HOST\\bob", false);
+            bobRow.Cells["AliasColumn"].Value = "Bob";
+            DataGridViewRow noAliasRow = TestWindow.AddUserRow(form, "HOST\\cy", false);
+            DataGridViewRow aliasOnlyRow = TestWindow.AddUserRow(form, null, false);
+            aliasOnlyRow.Cells["AliasColumn"].Value = "Al";
+            ToolStripItem save = TestWindow.Grid(form).ContextMenuStrip.Items["saveToolStripMenuItem"];
             TestWindow.Grid(form).ClearSelection();
-            savedRow.Selected = true;
+            savedRow.Selected = noAliasRow.Selected = true;
 
-            TestWindow.Grid(form).ContextMenuStrip.Items["saveToolStripMenuItem"].PerformClick();
+            save.PerformClick();
 
             Assert.Equal("Contact(s) saved successfully", TestWindow.Status(form));
             DataTable contacts = null;
             Assert.True(new ContactManager().GetAllContacts(ref contacts));
-            Assert.Equal(new object[] { "HOST\\ann", "Ann" }, contacts.Rows.Cast<DataRow>().Single().ItemArray.Take(2));
+            Assert.Equal(new[] { "HOST\\ann|Ann", "HOST\\cy|" },
+                contacts.Rows.Cast<DataRow>().Select(r => r["Name"] + "|" + r["Alias"]).OrderBy(c => c));
+
+            // A row with no name is no contact; the other highlighted rows are still saved.
+            TestWindow.Grid(form).ClearSelection();
+            bobRow.Selected = aliasOnlyRow.Selected = true;
+            save.PerformClick();
+            Assert.Equal("Contact(s) save failed", TestWindow.Status(form));
+            Assert.True(new ContactManager().GetAllContacts(ref contacts));
+            Assert.Equal(3, contacts.Rows.Count);
             form.Close();
         }
 
