@@ -57,7 +57,7 @@ namespace EasyShare
         private System.Windows.Forms.ComboBox ShareNamesCombobox;
         /// <summary>
         /// Maps each share name of the current folder to the users it grants. LoadShareNames fills
-        /// it off the UI thread, and create, modify and remove update it.
+        /// it, and create, modify and remove update it, all on the UI thread.
         /// </summary>
         private Dictionary<string, User[]> m_userAssociationTable = new Dictionary<string, User[]>();
         
@@ -260,6 +260,7 @@ namespace EasyShare
                 "Searching for users..");
 
             waitFormCheckUsers.ShowDialog();
+            waitFormCheckUsers.Dispose();
 
             bool bSuccessful = getInvalidUsersDelegate.EndInvoke(ref users,ref userWarningsTables,asyncResult);
             if(bSuccessful)
@@ -400,19 +401,31 @@ namespace EasyShare
         {
             // Runs on a thread-pool thread queued from FolderPathTextBox_TextChanged, so every
             // control access below goes through the Invoke-based setters. The association table is
-            // cleared and refilled here, off the UI thread.
+            // cleared and refilled on the UI thread, where it is read, so that loads running at
+            // once, or the UI, never meet it half refilled.
             Share[] shares = Win32ShareWrapper.GetAllShareNames((string)path);
-            m_userAssociationTable.Clear();
             string[] userNames = new string[shares.Length];
-            for(int shareIndex = 0; shareIndex < shares.Length; shareIndex++)
+            MethodInvoker fillUserAssociationTable = delegate
             {
-                userNames[shareIndex] = shares[shareIndex].ShareName;
-                // Entries go into the table before SetShareNames selects index 0 below. That
-                // selection raises TextChanged on the UI thread, which reads the table to mark
-                // users. Dictionary.Add throws on a repeated key, so the share names returned for
-                // one folder must be distinct.
-                m_userAssociationTable.Add(shares[shareIndex].ShareName, 
-                    shares[shareIndex].UsersList.ToArray());
+                m_userAssociationTable.Clear();
+                for(int shareIndex = 0; shareIndex < shares.Length; shareIndex++)
+                {
+                    userNames[shareIndex] = shares[shareIndex].ShareName;
+                    // Entries go into the table before SetShareNames selects index 0 below.
+                    // That selection raises SelectedIndexChanged, which reads the table to
+                    // mark users. Dictionary.Add throws on a repeated key, so the share names
+                    // returned for one folder must be distinct.
+                    m_userAssociationTable.Add(shares[shareIndex].ShareName, 
+                        shares[shareIndex].UsersList.ToArray());
+                }
+            };
+            if(ShareNamesCombobox.InvokeRequired)
+            {
+                ShareNamesCombobox.Invoke(fillUserAssociationTable);
+            }
+            else
+            {
+                fillUserAssociationTable();
             }
             if(shares.Length > 0)
             {
@@ -455,8 +468,8 @@ namespace EasyShare
             {
                 ShareNamesCombobox.Items.Clear();
                 ShareNamesCombobox.Items.AddRange(shareNames);
-                // Selecting index 0 raises TextChanged, which sets the caption and marks that
-                // share's users.
+                // Selecting index 0 raises SelectedIndexChanged, whose handler sets the caption and
+                // marks that share's users.
                 if(ShareNamesCombobox.Items.Count > 0)
                 {
                     ShareNamesCombobox.SelectedIndex = 0;
@@ -572,6 +585,7 @@ namespace EasyShare
             WaitForm waitFormAssignPermissions = new WaitForm(asyncResult,
                 "Operation in Progress", "Modifying share permissions...");
             waitFormAssignPermissions.ShowDialog();
+            waitFormAssignPermissions.Dispose();
 
 
             // The ref values set on the worker thread come back through EndInvoke's ref arguments,
@@ -637,6 +651,7 @@ namespace EasyShare
             WaitForm waitFormCreateShare = new WaitForm(asyncResult, "Operation in Progress",
                 "Creating share and setting permissions...");
             waitFormCreateShare.ShowDialog();
+            waitFormCreateShare.Dispose();
 
             bool bResult = createShareDelegate.EndInvoke(ref sharePath, ref warnings,asyncResult);
             if (bResult)
@@ -668,9 +683,9 @@ namespace EasyShare
                 // If the share is being added , then we add it manually into the hashtable.
                 ShareNamesCombobox.Items.Add(shareName);
                 // The entry must be in the table before SelectedItem is set on the next line.
-                // Setting SelectedItem raises TextChanged, and that handler looks the name up to
-                // switch the caption to "Modify" and mark the share's users. Dictionary.Add throws
-                // if the name is already a key.
+                // Setting SelectedItem raises SelectedIndexChanged, whose handler looks the name up
+                // to switch the caption to "Modify" and mark the share's users. Dictionary.Add
+                // throws if the name is already a key.
                 m_userAssociationTable.Add(shareName, usersList.ToArray());
                 ShareNamesCombobox.SelectedItem = shareName;
 
@@ -822,6 +837,7 @@ namespace EasyShare
             WaitForm waitFormRemoveShare = new WaitForm(asyncResult, "Operation in Progress",
                 "Deleting share...");
             waitFormRemoveShare.ShowDialog();
+            waitFormRemoveShare.Dispose();
 
             bool bResult = removeShareDelegate.EndInvoke(asyncResult);
             if (bResult)
@@ -967,8 +983,10 @@ namespace EasyShare
 
         private void ShareNamesCombobox_TextChanged(object sender, EventArgs e)
         {
-            // Caption and Remove state follow every text change, typed or selected. Users are
-            // marked only for a known share, so typing a new name leaves the grid as it was.
+            // Caption and Remove state follow every text change, typed or selected. It also runs on
+            // SelectedIndexChanged: Mono raises no TextChanged when a selection brings back the
+            // text that the last selection gave. Users are marked only for a known share, so
+            // typing a new name leaves the grid as it was.
             SetShareState();
 
             string selectedShareName = ShareNamesCombobox.Text;
@@ -1124,6 +1142,7 @@ namespace EasyShare
             this.ShareNamesCombobox.Size = new System.Drawing.Size(199, 21);
             this.ShareNamesCombobox.TabIndex = 1;
             this.ShareNamesCombobox.TextChanged += new System.EventHandler(this.ShareNamesCombobox_TextChanged);
+            this.ShareNamesCombobox.SelectedIndexChanged += new System.EventHandler(this.ShareNamesCombobox_TextChanged);
             // 
             // CopySharePathToClipboardLinkLabel
             // 

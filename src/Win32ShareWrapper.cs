@@ -398,7 +398,13 @@ namespace EasyShare
                 securityDescriptorOfSharedFolder.Properties["DACL"].Value = nexDacl.ToArray();
                 ManagementBaseObject setAclParams = sharedFolderSecuritySettingsObject.GetMethodParameters("SetSecurityDescriptor");
                 setAclParams["Descriptor"] = securityDescriptorOfSharedFolder;
-                sharedFolderSecuritySettingsObject.InvokeMethod("SetSecurityDescriptor", setAclParams, null);
+                ManagementBaseObject setAclResult = sharedFolderSecuritySettingsObject.InvokeMethod("SetSecurityDescriptor", setAclParams, null);
+                // A nonzero ReturnValue, such as 2 for access denied, means the DACL was not set.
+                if (setAclResult == null || Convert.ToInt32(setAclResult.Properties["ReturnValue"].Value) != 0)
+                {
+                    Trace.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "Error setting security descriptor of the shared path {0}.", shareName));
+                    return false;
+                }
             }
             else
             {
@@ -570,10 +576,9 @@ namespace EasyShare
         }
 
         /// <summary>
-        /// Resolves each name to an account and collects the names with no match. A name given
-        /// twice that resolves, or a query matching more than one account, makes Dictionary.Add
-        /// throw ArgumentException, which is not caught here. Only ManagementException turns into a
-        /// false result.
+        /// Resolves each name to an account and collects the names with no match. userMap maps each
+        /// name that resolves to the account's full name, once however often the name is given.
+        /// Only ManagementException turns into a false result.
         /// </summary>
         public static bool GetInvalidUsers(string[] userNames, ref string[] invalidNames, ref Dictionary<string, string> userMap)
         {
@@ -594,9 +599,17 @@ namespace EasyShare
                     {
                         foreach (ManagementObject managementObject in params_)
                         {
-                            // A null FullName value throws NullReferenceException here, which the
-                            // catch below does not handle.
-                            userMap.Add(userNames[i], managementObject.Properties["FullName"].Value.ToString());
+                            // Groups and system accounts have no FullName property; they, and a
+                            // user whose FullName is null, map to an empty full name.
+                            string fullName = string.Empty;
+                            try
+                            {
+                                fullName = Convert.ToString(managementObject.Properties["FullName"].Value);
+                            }
+                            catch (ManagementException)
+                            {
+                            }
+                            userMap[userNames[i]] = fullName;
                         }
                         continue;
                     }

@@ -55,6 +55,14 @@ namespace EasyShare.Tests
             Assert.Equal(new[] { TestWindow.Root, otherAccount }, rows.Select(r => (string)r.Cells["NameColumn"].Value));
             Assert.Equal(new object[] { true, true, true }, new[] { "SelectColumn", "ReadColumn", "FullControlColumn" }.Select(c => rows[0].Cells[c].Value));
             Assert.Equal(new object[] { true, true, false }, new[] { "SelectColumn", "ReadColumn", "FullControlColumn" }.Select(c => rows[1].Cells[c].Value));
+
+            // Typed again after another folder, the folder's share is selected and known once more.
+            TextBox folderPath = TestWindow.Find<TextBox>(form, "FolderPathTextBox");
+            folderPath.Text = Path.GetDirectoryName(m_folder);
+            TestWindow.PumpUntil(() => TestWindow.Find<Button>(form, "ShareButton").Text == "Share");
+            folderPath.Text = m_folder;
+            TestWindow.PumpUntil(() => TestWindow.Find<Button>(form, "ShareButton").Text == "Modify");
+            Assert.True(TestWindow.Find<Button>(form, "RemoveButton").Enabled);
             form.Close();
         }
 
@@ -186,6 +194,7 @@ namespace EasyShare.Tests
             DataGridViewRow unknownRow = TestWindow.AddUserRow(form, TestWindow.Root + "nobody", false);
             DataGridViewRow aliasOnlyRow = TestWindow.AddUserRow(form, null, false);
             aliasOnlyRow.Cells["AliasColumn"].Value = "Al";
+            DataGridViewRow rootAgainRow = TestWindow.AddUserRow(form, TestWindow.Root, false);
             ToolStripItem checkNames = TestWindow.Grid(form).ContextMenuStrip.Items["checkContactsToolStripMenuItem"];
 
             rootRow.Selected = noDomainRow.Selected = unknownRow.Selected = aliasOnlyRow.Selected = true;
@@ -194,7 +203,9 @@ namespace EasyShare.Tests
             Assert.Equal(new[] { "", "root", TestWindow.Root + "nobody" },
                 invalidNames.Groups[1].Value.Split(',').OrderBy(n => n.Length));
 
+            // A name given twice is checked like any other.
             noDomainRow.Selected = unknownRow.Selected = aliasOnlyRow.Selected = false;
+            rootAgainRow.Selected = true;
             Assert.Equal(1, TestWindow.Answering(DialogResult.OK, checkNames.PerformClick));
             Assert.Equal("All user names are valid", TestWindow.Status(form));
             form.Close();
