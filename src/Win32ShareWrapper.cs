@@ -67,10 +67,10 @@ namespace EasyShare
             ManagementObject managementInstance = null;
             // Returns null when no share has this name, so callers must check before use.
             ManagementObjectSearcher query = new ManagementObjectSearcher("Select * from Win32_Share where Name = '" + EscapeWqlString(sharedFolderName) + "'");
-            ManagementObjectCollection methodParams = query.Get();
-            if (methodParams.Count > 0)
+            ManagementObjectCollection queryResults = query.Get();
+            if (queryResults.Count > 0)
             {
-                foreach (ManagementObject managementObject in methodParams)
+                foreach (ManagementObject managementObject in queryResults)
                 {
                     managementInstance = managementObject;
                     break;
@@ -91,10 +91,10 @@ namespace EasyShare
             ManagementObject managementInstance = null;
             // Returns null when the share has no security setting object or does not exist.
             ManagementObjectSearcher query = new ManagementObjectSearcher("Select * from Win32_LogicalShareSecuritySetting where Name = '" + EscapeWqlString(sharedFolderName) + "'");
-            ManagementObjectCollection methodParams = query.Get();
-            if (methodParams.Count > 0)
+            ManagementObjectCollection queryResults = query.Get();
+            if (queryResults.Count > 0)
             {
-                foreach (ManagementObject managementObject in methodParams)
+                foreach (ManagementObject managementObject in queryResults)
                 {
                     managementInstance = managementObject;
                     break;
@@ -116,11 +116,11 @@ namespace EasyShare
             // Name and domain must both match. A name given without a domain part is searched with
             // an empty domain.
             ManagementObjectSearcher query = new ManagementObjectSearcher(string.Format("select * from Win32_Account where Name = '{0}' and Domain='{1}'", EscapeWqlString(alias), EscapeWqlString(domain)));
-            ManagementObjectCollection params_ = query.Get();
-            if (params_.Count > 0)
+            ManagementObjectCollection queryResults = query.Get();
+            if (queryResults.Count > 0)
             {
                 // Should return atmost one record in the query result
-                foreach (ManagementObject managementObject in params_)
+                foreach (ManagementObject managementObject in queryResults)
                 {
                     managementInstance = managementObject;
                     break;
@@ -282,10 +282,10 @@ namespace EasyShare
             // Type 0 asks Win32_Share.Create for a disk drive share.
             inParams["Type"] = 0x0;
             inParams["Access"] = securityObject;
-            ManagementBaseObject methodParams = managementClass.InvokeMethod("Create", inParams, null);
+            ManagementBaseObject outParams = managementClass.InvokeMethod("Create", inParams, null);
             // Any nonzero ReturnValue means the share was not created. In that case shareUNCPath
             // and warnings are left unchanged.
-            if (methodParams != null && (UInt32)methodParams.Properties["ReturnValue"].Value == 0)
+            if (outParams != null && (UInt32)outParams.Properties["ReturnValue"].Value == 0)
             {
                 // The UNC path uses this machine's name, e.g. \\HOST\Docs for a share named Docs.
                 shareUNCPath = string.Format(@"\\{0}\{1}", System.Environment.MachineName, shareName);
@@ -335,8 +335,8 @@ namespace EasyShare
                 return false;
             }
 
-            ManagementBaseObject methodParams = sharedFolderSecuritySettingsObject.InvokeMethod("GetSecurityDescriptor", null, null);
-            if (methodParams == null)
+            ManagementBaseObject outParams = sharedFolderSecuritySettingsObject.InvokeMethod("GetSecurityDescriptor", null, null);
+            if (outParams == null)
             {
                 Trace.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "Error extracting security descriptor of the shared path {0}.", shareName));
                 return false;
@@ -344,7 +344,7 @@ namespace EasyShare
 
             // ReturnValue arrives boxed as an unsigned value. Convert.ToInt32 reads it, where a
             // direct (int) cast would throw InvalidCastException.
-            int sdReturnValue = Convert.ToInt32(methodParams.Properties["ReturnValue"].Value);
+            int sdReturnValue = Convert.ToInt32(outParams.Properties["ReturnValue"].Value);
             if (sdReturnValue != 0)
             {
                 Trace.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "Error extracting security descriptor of the shared path {0}. Error Code{1}.", shareName, sdReturnValue.ToString()));
@@ -352,12 +352,12 @@ namespace EasyShare
             }
 
             // get the existing security descriptor object that was returned by the GetSecurityDescriptor method.
-            ManagementBaseObject securityDescriptorOfSharedFolder = (ManagementBaseObject)methodParams.Properties["Descriptor"].Value;
+            ManagementBaseObject securityDescriptorOfSharedFolder = (ManagementBaseObject)outParams.Properties["Descriptor"].Value;
 
             // The entries gathered here become the whole new DACL of the share. Any entry already
             // on the descriptor, including ones for accounts not in users, is dropped rather than
             // merged.
-            List<ManagementObject> nexDacl = new List<ManagementObject>();
+            List<ManagementObject> newDacl = new List<ManagementObject>();
             for (int j = 0; j < users.Length; j++)
             {
                 string domain = string.Empty;
@@ -378,7 +378,7 @@ namespace EasyShare
 
                     // add the ace to the Dacl array of the security object.
                     // add all of them and set on to the existing security descriptor at the end
-                    nexDacl.Add(ace);
+                    newDacl.Add(ace);
                 }
                 else
                 {
@@ -390,12 +390,12 @@ namespace EasyShare
                 }
             }
             // When no account resolved, the existing descriptor is left as it was.
-            if (nexDacl.Count > 0)
+            if (newDacl.Count > 0)
             {
 
                 // we modify the securityDescriptor that was extracted above with the new DACL list we have created. and invoke the
                 // set method again.
-                securityDescriptorOfSharedFolder.Properties["DACL"].Value = nexDacl.ToArray();
+                securityDescriptorOfSharedFolder.Properties["DACL"].Value = newDacl.ToArray();
                 ManagementBaseObject setAclParams = sharedFolderSecuritySettingsObject.GetMethodParameters("SetSecurityDescriptor");
                 setAclParams["Descriptor"] = securityDescriptorOfSharedFolder;
                 ManagementBaseObject setAclResult = sharedFolderSecuritySettingsObject.InvokeMethod("SetSecurityDescriptor", setAclParams, null);
@@ -434,10 +434,10 @@ namespace EasyShare
             if (sharedFolderObject != null)
             {
                 // Delete removes only the share, and the folder and its files stay on disk.
-                ManagementBaseObject methodParams = sharedFolderObject.InvokeMethod("Delete", null, null);
-                if (methodParams != null)
+                ManagementBaseObject outParams = sharedFolderObject.InvokeMethod("Delete", null, null);
+                if (outParams != null)
                 {
-                    if ((UInt32)methodParams.Properties["ReturnValue"].Value == 0)
+                    if ((UInt32)outParams.Properties["ReturnValue"].Value == 0)
                     {
                         return true;
                     }
@@ -461,8 +461,8 @@ namespace EasyShare
             bool status = true;
             // Matches on name alone, so a name in use at any path counts as taken.
             ManagementObjectSearcher query = new ManagementObjectSearcher("Select * from Win32_Share where Name = '" + EscapeWqlString(shareName) + "'");
-            ManagementObjectCollection params_ = query.Get();
-            if (params_.Count > 0)
+            ManagementObjectCollection queryResults = query.Get();
+            if (queryResults.Count > 0)
             {
                 status = false;
             }
@@ -483,8 +483,8 @@ namespace EasyShare
             // be sent as C:\\Data to match.
             path = EscapeWqlString(path);
             ManagementObjectSearcher query = new ManagementObjectSearcher("Select * from Win32_Share where Name = '" + EscapeWqlString(shareName) + "' and Path = '" + path + "'");
-            ManagementObjectCollection params_ = query.Get();
-            if (params_.Count > 0)
+            ManagementObjectCollection queryResults = query.Get();
+            if (queryResults.Count > 0)
             {
                 result = true;
             }
@@ -497,10 +497,10 @@ namespace EasyShare
             path = EscapeWqlString(path);
             List<Share> shareList = new List<Share>();
             ManagementObjectSearcher query = new ManagementObjectSearcher("Select * from Win32_Share where Path = '" + path + "'");
-            ManagementObjectCollection params_ = query.Get();
-            if (params_.Count > 0)
+            ManagementObjectCollection queryResults = query.Get();
+            if (queryResults.Count > 0)
             {
-                foreach (ManagementObject managementObject in params_)
+                foreach (ManagementObject managementObject in queryResults)
                 {
                     Share share = new Share();
                     string name = managementObject.Properties["Name"].Value.ToString();
@@ -517,15 +517,15 @@ namespace EasyShare
                     }
                     else
                     {
-                        ManagementBaseObject methodParams = sharedFolderSecuritySettingsObject.InvokeMethod("GetSecurityDescriptor", null, null);
-                        if (methodParams == null)
+                        ManagementBaseObject outParams = sharedFolderSecuritySettingsObject.InvokeMethod("GetSecurityDescriptor", null, null);
+                        if (outParams == null)
                         {
                             Trace.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "Error extracting security descriptor of the shared path {0}.", name));
 
                         }
                         else
                         {
-                            int sdReturnValue = Convert.ToInt32(methodParams.Properties["ReturnValue"].Value);
+                            int sdReturnValue = Convert.ToInt32(outParams.Properties["ReturnValue"].Value);
                             if (sdReturnValue != 0)
                             {
                                 Trace.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "Error extracting security descriptor of the shared path {0}. Error Code{1}.", name, sdReturnValue.ToString()));
@@ -533,7 +533,7 @@ namespace EasyShare
                             else
                             {
                                 // get the existing security descriptor object that was returned by the GetSecurityDescriptor method.
-                                ManagementBaseObject securityDescriptorOfSharedFolder = (ManagementBaseObject)methodParams.Properties["Descriptor"].Value;
+                                ManagementBaseObject securityDescriptorOfSharedFolder = (ManagementBaseObject)outParams.Properties["Descriptor"].Value;
 
                                 // A null DACL leaves the share with an empty UsersList.
                                 ManagementBaseObject[] acesInfo = (ManagementBaseObject[])securityDescriptorOfSharedFolder.Properties["DACL"].Value;
@@ -545,13 +545,13 @@ namespace EasyShare
                                         // AccessMask and AceType are unsigned 32-bit values and
                                         // are unboxed as uint.
                                         uint accessMask = (uint)ace.Properties["AccessMask"].Value;
-                                        uint acceType = (uint)ace.Properties["AceType"].Value;
+                                        uint aceType = (uint)ace.Properties["AceType"].Value;
                                         ManagementBaseObject trustee = (ManagementBaseObject)ace.Properties["Trustee"].Value;
                                         User shareUser = new User();
                                         // Only allow entries (AceType 0) are listed. Deny entries
                                         // are skipped, so an account that is only denied does not
                                         // appear at all.
-                                        if (acceType == 0)
+                                        if (aceType == 0)
                                         {
                                             shareUser.UserName = (string)trustee.Properties["Domain"].Value + "\\" + (string)trustee.Properties["Name"].Value;
                                             // A right counts only when every bit of its mask is
@@ -559,8 +559,8 @@ namespace EasyShare
                                             // bits (0x1200a9), so a full-control entry reports
                                             // both flags, while a change entry (0x1301bf) reports
                                             // read only.
-                                            shareUser.AllowRead = ((accessMask & NTFS_READ) == NTFS_READ) ? true : false;
-                                            shareUser.AllowFullControl = ((accessMask & NTFS_FULLCONTROL) == NTFS_FULLCONTROL) ? true : false;
+                                            shareUser.AllowRead = (accessMask & NTFS_READ) == NTFS_READ;
+                                            shareUser.AllowFullControl = (accessMask & NTFS_FULLCONTROL) == NTFS_FULLCONTROL;
                                             share.UsersList.Add(shareUser);
                                         }
                                     }
@@ -594,10 +594,10 @@ namespace EasyShare
                     string alias = string.Empty;
                     SplitUserName(userNames[i], ref domain, ref alias);
                     ManagementObjectSearcher query = new ManagementObjectSearcher(string.Format("select * from Win32_Account where Name = '{0}' and Domain='{1}'", EscapeWqlString(alias), EscapeWqlString(domain)));
-                    ManagementObjectCollection params_ = query.Get();
-                    if (params_.Count > 0)
+                    ManagementObjectCollection queryResults = query.Get();
+                    if (queryResults.Count > 0)
                     {
-                        foreach (ManagementObject managementObject in params_)
+                        foreach (ManagementObject managementObject in queryResults)
                         {
                             // Groups and system accounts have no FullName property; they, and a
                             // user whose FullName is null, map to an empty full name.
