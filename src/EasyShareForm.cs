@@ -755,7 +755,7 @@ namespace EasyShare
             if(!Win32ShareWrapper.IsShareNameAvailable(shareName))
             {
                 shouldCreate = false;
-                if (!Win32ShareWrapper.IsShareNameAvailableAtPath(shareName, folderPath))
+                if (!Win32ShareWrapper.IsShareNameUsedAtPath(shareName, folderPath))
                 {
                     MessageBox.Show("Specified share name is already being used for sharing another folder. Please choose a different share name",
                         "Easy Share", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -822,9 +822,9 @@ namespace EasyShare
                 return;
             }
 
-            // Deletion goes ahead only when IsShareNameAvailableAtPath accepts this name for this
+            // Deletion goes ahead only when IsShareNameUsedAtPath finds this name sharing this
             // folder.
-            if (!Win32ShareWrapper.IsShareNameAvailableAtPath(shareName, folderPath))
+            if (!Win32ShareWrapper.IsShareNameUsedAtPath(shareName, folderPath))
             {
                 MessageBox.Show("Specified share name is not present on the given local path. Cannot delete share",
                     "Easy Share", MessageBoxButtons.OK, MessageBoxIcon.Error);

@@ -470,12 +470,12 @@ namespace EasyShare
         }
 
         /// <summary>
-        /// Method checks if a shared Name is available to be used on the specified path
+        /// Method checks if the share name is already used to share the specified path
         /// </summary>
         /// <param name="shareName">Name to check for</param>
         /// <param name="path">Path to check for</param>
         /// <returns>true/false</returns>
-        public static bool IsShareNameAvailableAtPath(string shareName, string path)
+        public static bool IsShareNameUsedAtPath(string shareName, string path)
         {
             // Returns true only when a share with both this name and this path already exists.
             bool result = false;

@@ -28,8 +28,8 @@ namespace EasyShare.Tests
             Assert.True(Create(folder, "O'Neil\\Docs", root));
 
             Assert.False(Win32ShareWrapper.IsShareNameAvailable("O'Neil\\Docs"));
-            Assert.True(Win32ShareWrapper.IsShareNameAvailableAtPath("O'Neil\\Docs", folder));
-            Assert.False(Win32ShareWrapper.IsShareNameAvailableAtPath("O'Neil\\Docs", m_folder));
+            Assert.True(Win32ShareWrapper.IsShareNameUsedAtPath("O'Neil\\Docs", folder));
+            Assert.False(Win32ShareWrapper.IsShareNameUsedAtPath("O'Neil\\Docs", m_folder));
             Assert.Equal(TestWindow.Root, Win32ShareWrapper.GetAllShareNames(folder).Single().UsersList.Single().UserName);
             Assert.True(Win32ShareWrapper.RemoveShare("O'Neil\\Docs"));
             Assert.True(Win32ShareWrapper.IsShareNameAvailable("O'Neil\\Docs"));
