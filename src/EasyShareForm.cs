@@ -250,11 +250,11 @@ namespace EasyShare
 
             EasyShareConstants.Func<string[], string[], Dictionary<string,string>, bool> getInvalidUsersDelegate = 
                 new EasyShareConstants.Func<string[],string[], Dictionary<string,string>,bool>(Win32ShareWrapper.GetInvalidUsers);
-            string[] users = null;
-            Dictionary<string, string> userWarningsTables = null;
+            string[] invalidUserNames = null;
+            Dictionary<string, string> userMap = null;
 
-            IAsyncResult asyncResult = getInvalidUsersDelegate.BeginInvoke(usersToBeChecked.ToArray(), ref users, 
-                                            ref userWarningsTables,null, null);
+            IAsyncResult asyncResult = getInvalidUsersDelegate.BeginInvoke(usersToBeChecked.ToArray(), ref invalidUserNames, 
+                                            ref userMap,null, null);
 
             WaitForm waitFormCheckUsers = new WaitForm(asyncResult, "Operation in Progress",
                 "Searching for users..");
@@ -262,19 +262,19 @@ namespace EasyShare
             waitFormCheckUsers.ShowDialog();
             waitFormCheckUsers.Dispose();
 
-            bool bSuccessful = getInvalidUsersDelegate.EndInvoke(ref users,ref userWarningsTables,asyncResult);
+            bool bSuccessful = getInvalidUsersDelegate.EndInvoke(ref invalidUserNames,ref userMap,asyncResult);
             if(bSuccessful)
             {
                 // The returned array lists the names that failed the check; an empty array means
                 // all passed.
-                if(users.Length > 0)
+                if(invalidUserNames.Length > 0)
                 {
                     // With a and b invalid, this builds "a,b," and the comma removal below leaves
                     // "a,b".
                     StringBuilder sbInvalidUsers = new StringBuilder();
-                    for(int userIndex = 0; userIndex < users.Length; userIndex++)
+                    for(int userIndex = 0; userIndex < invalidUserNames.Length; userIndex++)
                     {
-                        sbInvalidUsers.Append(users[userIndex]);
+                        sbInvalidUsers.Append(invalidUserNames[userIndex]);
                         sbInvalidUsers.Append(',');
                     }
 
@@ -404,13 +404,13 @@ namespace EasyShare
             // cleared and refilled on the UI thread, where it is read, so that loads running at
             // once, or the UI, never meet it half refilled.
             Share[] shares = Win32ShareWrapper.GetAllShareNames((string)path);
-            string[] userNames = new string[shares.Length];
+            string[] shareNames = new string[shares.Length];
             MethodInvoker fillUserAssociationTable = delegate
             {
                 m_userAssociationTable.Clear();
                 for(int shareIndex = 0; shareIndex < shares.Length; shareIndex++)
                 {
-                    userNames[shareIndex] = shares[shareIndex].ShareName;
+                    shareNames[shareIndex] = shares[shareIndex].ShareName;
                     // Entries go into the table before SetShareNames selects index 0 below.
                     // That selection raises SelectedIndexChanged, which reads the table to
                     // mark users. Dictionary.Add throws on a repeated key, so the share names
@@ -429,7 +429,7 @@ namespace EasyShare
             }
             if(shares.Length > 0)
             {
-                SetShareNames(userNames);
+                SetShareNames(shareNames);
             }
             else
             {
@@ -507,7 +507,7 @@ namespace EasyShare
             // Mark all the users as unselected
             foreach (DataGridViewRow userRow in ContactsDataGrid.Rows)
             {
-                ((DataGridViewCheckBoxCell)userRow.Cells["SelectColumn"]).Value = false;
+                userRow.Cells["SelectColumn"].Value = false;
             }
 
             int newUserRow;
@@ -522,10 +522,10 @@ namespace EasyShare
                         userRow.Cells["NameColumn"].Value.ToString().Trim().ToUpper() ==
                         userList[userIndex].UserName.ToUpper())
                     {
-                        ((DataGridViewCheckBoxCell)userRow.Cells["SelectColumn"]).Value = true;
-                        ((DataGridViewCheckBoxCell)userRow.Cells["FullControlColumn"]).Value =
+                        userRow.Cells["SelectColumn"].Value = true;
+                        userRow.Cells["FullControlColumn"].Value =
                             userList[userIndex].AllowFullControl;
-                        ((DataGridViewCheckBoxCell)userRow.Cells["ReadColumn"]).Value =
+                        userRow.Cells["ReadColumn"].Value =
                             userList[userIndex].AllowRead;
                         isContactPresent = true;
                         break;
@@ -538,10 +538,10 @@ namespace EasyShare
                     newUserRow = ContactsDataGrid.Rows.Add();
                     ContactsDataGrid.Rows[newUserRow].Cells["NameColumn"].Value =
                         userList[userIndex].UserName;
-                    ((DataGridViewCheckBoxCell)ContactsDataGrid.Rows[newUserRow].Cells["SelectColumn"]).Value = true;
-                    ((DataGridViewCheckBoxCell)ContactsDataGrid.Rows[newUserRow].Cells["FullControlColumn"]).Value =
+                    ContactsDataGrid.Rows[newUserRow].Cells["SelectColumn"].Value = true;
+                    ContactsDataGrid.Rows[newUserRow].Cells["FullControlColumn"].Value =
                         userList[userIndex].AllowFullControl;
-                    ((DataGridViewCheckBoxCell)ContactsDataGrid.Rows[newUserRow].Cells["ReadColumn"]).Value =
+                    ContactsDataGrid.Rows[newUserRow].Cells["ReadColumn"].Value =
                         userList[userIndex].AllowRead;
                 }
             }
@@ -639,13 +639,13 @@ namespace EasyShare
         private void CreateShare(string folderPath,string shareName,List<User> usersList)
         {
             string[] warnings = null;
-            string sharePath = null;
+            string shareUNCPath = null;
 
             Func<string, string, string, User[], string, string[]> createShareDelegate =
              new Func<string, string, string, User[], string, string[]>(
                 Win32ShareWrapper.CreateDirectoryShare);
             IAsyncResult asyncResult = createShareDelegate.BeginInvoke(folderPath, shareName,
-                ShareDescriptionTextBox.Text.Trim(), usersList.ToArray(), ref  sharePath,
+                ShareDescriptionTextBox.Text.Trim(), usersList.ToArray(), ref  shareUNCPath,
                 ref warnings, null, null);
 
             WaitForm waitFormCreateShare = new WaitForm(asyncResult, "Operation in Progress",
@@ -653,13 +653,13 @@ namespace EasyShare
             waitFormCreateShare.ShowDialog();
             waitFormCreateShare.Dispose();
 
-            bool bResult = createShareDelegate.EndInvoke(ref sharePath, ref warnings,asyncResult);
+            bool bResult = createShareDelegate.EndInvoke(ref shareUNCPath, ref warnings,asyncResult);
             if (bResult)
             {
                 ThreadPool.QueueUserWorkItem(new WaitCallback(IncrementShareCountOfUsers), usersList.ToArray());
                 // The path comes back from CreateDirectoryShare through EndInvoke rather than
                 // being built here.
-                ShareUNCPathTextBox.Text = sharePath;
+                ShareUNCPathTextBox.Text = shareUNCPath;
                 if (warnings.Length == 0)
                 {
                     ShowStatusMessage("Share successfully created", false);
